@@ -1,0 +1,7 @@
+namespace Evritra.EvritraPatchUtility.BackgroundWorkers
+{
+    interface IDownloader
+    {
+        void Download(string srcPath, string destPath);
+    }
+}

@@ -1,0 +1,20 @@
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using Evritra.EvritraPatchUtility.LpuEnvironment;
+
+namespace Evritra.EvritraPatchUtility.Gui.MessageBoxes {
+    public partial class NoPatchFoundMessageBox : Form{
+        public NoPatchFoundMessageBox() {
+            InitializeComponent();
+            Icon errorIcon = new Icon(SystemIcons.Error, 32, 32);
+            this.pbError.Image = errorIcon.ToBitmap();
+        }
+
+        protected override void OnLoad(EventArgs e) {
+            base.OnLoad(e);
+            this.Text = ConfigManager.Title;
+            this.Icon = ConfigManager.Icon;
+        }
+    }
+}
