@@ -1,7 +1,6 @@
 using System;
 using System.Windows.Forms;
 using Evritra.EvritraPatchUtility.LpuEnvironment;
-using Evritra.EvritraPatchUtility.LpuCommon;
 
 namespace Evritra.EvritraPatchUtility
 {
@@ -75,11 +74,11 @@ namespace Evritra.EvritraPatchUtility
             // Must be created before any Show call below, since every Show method looks up its
             // screen here.
             childFormCollection = new ChildFormCollection();
-            // With no prompt before searching, go straight to the notice screen; after a
+            // With no prompt before searching, go straight to the search screen; after a
             // self-update, skip the pre-notice.
             if (!ConfigManager.AskBeforeSearch)
             {
-                ShowNotificationChildForm();
+                ShowSearchingPatchChildForm();
             }
             else
             {

@@ -156,22 +156,22 @@ namespace Evritra.EvritraPatchUtility.Core {
         /// </summary>
         /// <returns>True if the crash information is valid, otherwise false</returns>
         private bool Validate() {
-            if (this.appname == "true") {
+            if (this.appname == "TRUE") {
                 EventLogger.WriteError("AppName is not provided");
                 return false;
             }
 
-            if (this.appver == "true") {
+            if (this.appver == "TRUE") {
                 EventLogger.WriteError("AppVer is not provided");
                 return false;
             }
 
-            if (this.modname == "true") {
+            if (this.modname == "TRUE") {
                 EventLogger.WriteError("ModName is not provided");
                 return false;
             }
 
-            if (this.modver == "true") {
+            if (this.modver == "TRUE") {
                 EventLogger.WriteError("ModVer is not provided");
                 return false;
             }

@@ -45,6 +45,15 @@ namespace Evritra.EvritraPatchUtility.LpuEnvironment
     /// </summary>
     internal class ConfigManager
     {
+        /// <summary>
+        /// Return code of the success screen
+        /// </summary>
+        internal enum ReturnCode
+        {
+            Success_RebootLater = (int)RetCode.Success,
+            Success_RebootNow = (int)RetCode.SuccessAndRestartRequired,
+        }
+
         // cache for registry values
         private static string tvtAppName = null;
         private static string title = null;
@@ -295,8 +304,7 @@ namespace Evritra.EvritraPatchUtility.LpuEnvironment
             {
                 if (installDir == null)
                 {
-                    Process proc = Process.GetCurrentProcess();
-                    installDir = Path.GetDirectoryName(proc.MainModule.FileName);
+                    installDir = AppDomain.CurrentDomain.BaseDirectory;
                 }
 
                 return installDir;

@@ -26,7 +26,7 @@ namespace Evritra.EvritraPatchUtility.Util
             bool fResult = false;
             data = default(T);
 
-            using (RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+            using (RegistryKey regKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
             {
                 if (regKey == null) return fResult;
 
@@ -64,7 +64,7 @@ namespace Evritra.EvritraPatchUtility.Util
 
             if (data != null)
             {
-                using (RegistryKey regKey = RegistryKey.OpenRemoteBaseKey(hive, string.Empty))
+                using (RegistryKey regKey = RegistryKey.OpenBaseKey(hive, RegistryView.Default))
                 {
                     if (regKey == null) return fResult;
 
