@@ -34,7 +34,7 @@ namespace Evritra.EvritraPatchUtility.Engine
             }
 
             //Extract
-            extractCommand = Path.GetFileName(cabFilePath);
+            extractCommand = cabFilePath;
             extractArgs = "/T:\"" + installWorkingDir + "\"";
             extractWorkingDir = Path.GetDirectoryName(cabFilePath);
 
@@ -58,7 +58,8 @@ namespace Evritra.EvritraPatchUtility.Engine
             installArgs = installArgs + " /argsPath \"" + ConfigManager.ExecuteFolder + "\"";
 
 
-            ProcessStartInfo psi = new ProcessStartInfo(installCommand, installArgs);
+            string installProgram = Path.Combine(installWorkingDir, installCommand);
+            ProcessStartInfo psi = new ProcessStartInfo(File.Exists(installProgram) ? installProgram : installCommand, installArgs);
             psi.WorkingDirectory = installWorkingDir;
             Process proc = new Process();
             proc.StartInfo = psi;
