@@ -42,7 +42,7 @@ class PatchServer
         string[] segments = context.Request.Url.AbsolutePath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
         string path = Path.Combine(folder, Uri.UnescapeDataString(string.Join("/", segments)));
         HttpListenerResponse response = context.Response;
-        Console.WriteLine("{0} {1}", context.Request.HttpMethod, context.Request.Url.AbsolutePath);
+        Console.WriteLine("{0} {1} {2}", context.Request.HttpMethod, context.Request.Url.AbsolutePath, context.Request.UserAgent);
         if (segments.Length == 0 || !File.Exists(path))
         {
             response.StatusCode = (int)HttpStatusCode.NotFound;
