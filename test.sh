@@ -25,4 +25,6 @@ run=$(mktemp -d)
 trap 'rm -rf "$run"' EXIT
 mkdir -p "$run/registry" "$run/home" "$run/tmp" "$run/eventlog"
 MONO_REGISTRY_PATH=$run/registry HOME=$run/home TMPDIR=$run/tmp MONO_IOMAP=all MONO_EVENTLOG_TYPE=local:$run/eventlog \
-    xvfb-run -a mono "$out/xunit.console.exe" "$out/LpuEngine.Tests.dll" -noappdomain -parallel none "$@"
+    xvfb-run -a mono "$out/xunit.console.exe" "$out/LpuEngine.Tests.dll" -noappdomain -parallel none -xml "$run/results.xml" "$@" || rc=$?
+sed -n 's/.*<assembly .* passed="\([0-9]*\)" failed="\([0-9]*\)".*/\1 passed, \2 failed/p' "$run/results.xml"
+exit ${rc:-0}

@@ -46,6 +46,16 @@ namespace LpuEngine.Tests
                     hive.DeleteSubKeyTree(key, false);
                 }
             }
+            ResetLpu();
+            string extractFolder = Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder");
+            if (Directory.Exists(extractFolder)) Directory.Delete(extractFolder, true);
+            File.Delete(SamplePatchLog);
+            SetValue(Registry.LocalMachine, @"Software\Evritra\LPU", "ServerPath", Server.Url);
+        }
+
+        /// <summary>LPU's static state as at a new start</summary>
+        protected static void ResetLpu()
+        {
             foreach (Type type in new[] { typeof(ConfigManager), typeof(WorkObject), typeof(MainForm) })
             {
                 foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public))
@@ -54,10 +64,6 @@ namespace LpuEngine.Tests
                         field.SetValue(null, field.FieldType.IsValueType ? Activator.CreateInstance(field.FieldType) : null);
                 }
             }
-            string extractFolder = Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder");
-            if (Directory.Exists(extractFolder)) Directory.Delete(extractFolder, true);
-            File.Delete(SamplePatchLog);
-            SetValue(Registry.LocalMachine, @"Software\Evritra\LPU", "ServerPath", Server.Url);
             Environment.ExitCode = 0;
         }
 
@@ -110,7 +116,7 @@ namespace LpuEngine.Tests
         protected static string SelfUpdator(string version)
         {
             return "<SelfUpdator><Version>" + version + "</Version><Path>SamplePatch.exe</Path>" +
-                "<InstallCmd ret=\"0\">SamplePatch.exe /ret=0 /selfupdate</InstallCmd></SelfUpdator>";
+                "<InstallCmd ret=\"0\">SamplePatch.exe /selfupdate</InstallCmd></SelfUpdator>";
         }
 
         protected static string Manifest(params string[] items)
@@ -145,7 +151,7 @@ namespace LpuEngine.Tests
         {
             Run run = new Run();
             Exception error = null;
-            Thread ui = new Thread(() =>
+            OnUiThread(() =>
             {
                 int next = 0;
                 bool hooked = false;
@@ -184,17 +190,39 @@ namespace LpuEngine.Tests
                 if (error == null && next < steps.Length)
                     error = new Exception(string.Format("LPU exited before step {0}; screens {1}", next, string.Join(", ", run.Screens)));
             });
-            ui.SetApartmentState(ApartmentState.STA);
-            ui.Start();
-            ui.Join();
             if (error != null) throw error;
             run.ExitCode = Environment.ExitCode;
             return run;
         }
 
+        private static readonly System.Collections.Concurrent.BlockingCollection<Action> uiWork = new System.Collections.Concurrent.BlockingCollection<Action>();
+
+        /// <summary>Runs the action on the one thread that all runs of the wizard share, as Mono's WinForms wants.</summary>
+        private static void OnUiThread(Action action)
+        {
+            lock (uiWork)
+            {
+                if (uiThread == null)
+                {
+                    uiThread = new Thread(() => { foreach (Action work in uiWork.GetConsumingEnumerable()) work(); });
+                    uiThread.IsBackground = true;
+                    uiThread.SetApartmentState(ApartmentState.STA);
+                    uiThread.Start();
+                }
+            }
+            using (ManualResetEventSlim done = new ManualResetEventSlim())
+            {
+                uiWork.Add(() => { try { action(); } finally { done.Set(); } });
+                done.Wait();
+            }
+        }
+
+        private static Thread uiThread;
+
         protected static string[] Args(params string[] more)
         {
-            return CrashArgs.Concat(more).ToArray();
+            // A parameter given again replaces the crash's own.
+            return CrashArgs.Where(a => !more.Any(m => m.Split('=')[0] == a.Split('=')[0])).Concat(more).ToArray();
         }
 
         protected static Control Find(string form, string control)
@@ -220,15 +248,25 @@ namespace LpuEngine.Tests
 
         #endregion
 
-        /// <summary>Runs mono with the arguments and returns its exit code, killing it after the time given.</summary>
-        protected static int Mono(string arguments, int seconds = 60)
+        /// <summary>
+        /// Runs mono with the arguments and returns its exit code; fails after a minute, or kills it once until is true.
+        /// </summary>
+        protected static int? Mono(string arguments, Func<bool> until = null)
         {
             using (Process process = Process.Start(new ProcessStartInfo("mono", arguments) { UseShellExecute = false }))
             {
-                if (!process.WaitForExit(seconds * 1000))
+                for (int i = 0; !process.WaitForExit(100); i++)
                 {
-                    process.Kill();
-                    throw new TimeoutException("mono " + arguments);
+                    if (until != null && until())
+                    {
+                        process.Kill();
+                        return null;
+                    }
+                    if (i > 600)
+                    {
+                        process.Kill();
+                        throw new TimeoutException("mono " + arguments);
+                    }
                 }
                 return process.ExitCode;
             }
