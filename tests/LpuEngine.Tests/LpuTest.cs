@@ -197,8 +197,11 @@ namespace LpuEngine.Tests
 
         private static readonly System.Collections.Concurrent.BlockingCollection<Action> uiWork = new System.Collections.Concurrent.BlockingCollection<Action>();
 
-        /// <summary>Runs the action on the one thread that all runs of the wizard share, as Mono's WinForms wants.</summary>
-        private static void OnUiThread(Action action)
+        /// <summary>
+        /// Runs the action on the one thread where every control of the tests is made: Mono's WinForms stops
+        /// delivering timer ticks once controls were made on another thread.
+        /// </summary>
+        protected static void OnUiThread(Action action)
         {
             lock (uiWork)
             {
@@ -210,11 +213,13 @@ namespace LpuEngine.Tests
                     uiThread.Start();
                 }
             }
+            Exception error = null;
             using (ManualResetEventSlim done = new ManualResetEventSlim())
             {
-                uiWork.Add(() => { try { action(); } finally { done.Set(); } });
+                uiWork.Add(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
                 done.Wait();
             }
+            if (error != null) throw new Exception("On the UI thread: " + error.Message, error);
         }
 
         private static Thread uiThread;

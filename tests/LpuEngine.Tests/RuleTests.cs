@@ -251,17 +251,20 @@ namespace LpuEngine.Tests
         [Fact]
         public void DescriptionPanel_FormatsSizeAndDate()
         {
-            DescriptionPanel panel = new DescriptionPanel();
-            Func<string, string> label = name => panel.Controls.Find(name, true)[0].Text;
+            OnUiThread(() =>
+            {
+                DescriptionPanel panel = new DescriptionPanel();
+                Func<string, string> label = name => panel.Controls.Find(name, true)[0].Text;
 
-            panel.SetText("patch", 1048576 + 524288, "2026/11-30");
-            Assert.Equal(new[] { "patch", "1.50 MB", new DateTime(2026, 11, 30).ToShortDateString() },
-                new[] { label("labelUpdateDescription"), label("labelUpdateSize"), label("labelUpdateReleaseDate") });
+                panel.SetText("patch", 1048576 + 524288, "2026/11-30");
+                Assert.Equal(new[] { "patch", "1.50 MB", new DateTime(2026, 11, 30).ToShortDateString() },
+                    new[] { label("labelUpdateDescription"), label("labelUpdateSize"), label("labelUpdateReleaseDate") });
 
-            panel.SetText("patch", 512, "2026-13-01");
-            Assert.Equal(new[] { "0.50 KB", "" }, new[] { label("labelUpdateSize"), label("labelUpdateReleaseDate") });
-            panel.SetText("patch", 1048575, "2026-11-30-1");
-            Assert.Equal(new[] { "1024.00 KB", "" }, new[] { label("labelUpdateSize"), label("labelUpdateReleaseDate") });
+                panel.SetText("patch", 512, "2026-13-01");
+                Assert.Equal(new[] { "0.50 KB", "" }, new[] { label("labelUpdateSize"), label("labelUpdateReleaseDate") });
+                panel.SetText("patch", 1048575, "2026-11-30-1");
+                Assert.Equal(new[] { "1024.00 KB", "" }, new[] { label("labelUpdateSize"), label("labelUpdateReleaseDate") });
+            });
         }
     }
 }
