@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Windows.Forms;
-using System.Xml;
 using Evritra.EvritraPatchUtility.BackgroundWorkers;
 using Evritra.EvritraPatchUtility.Core;
 using Evritra.EvritraPatchUtility.Engine;
