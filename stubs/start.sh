@@ -26,7 +26,8 @@ value() {
     local file=$MONO_REGISTRY_PATH/LocalMachine/$1/values.xml
     mkdir -p "$(dirname "$file")"
     [ -f "$file" ] || printf '<values>\n</values>\n' > "$file"
-    sed -i "/<value name=\"$2\"/,/<\/value>/d; s|</values>|<value name=\"$2\" type=\"string\">$3</value>\n</values>|" "$file"
+    # -z reads the file as one line: a value goes whether it stands on one line or on several, as Mono writes it.
+    sed -z -i "s#<value name=\"$2\"[^>]*\(/>\|>[^<]*</value>\)\n\?##; s|</values>|<value name=\"$2\" type=\"string\">$3</value>\n</values>|" "$file"
 }
 value software/evritra/lpu ServerPath "http://127.0.0.1:$port"
 value hardware/description/system/bios SystemProductName "2241W1B"
