@@ -376,9 +376,9 @@ namespace Evritra.EvritraPatchUtility.Core
             }
             else
             {
-                commandLine = str.Split(new string[] { " " }, StringSplitOptions.RemoveEmptyEntries);
+                commandLine = str.Trim().Split(new char[] { ' ' }, 2, StringSplitOptions.RemoveEmptyEntries);
                 cmd = commandLine[0];
-                arg = commandLine.Length > 1 ? commandLine[1] : string.Empty;
+                arg = commandLine.Length > 1 ? commandLine[1].Trim() : string.Empty;
             }
         }
     }

@@ -105,7 +105,7 @@ namespace LpuEngine.Tests
         }
 
         protected static string Patch(string events = null, string path = "SamplePatch.exe", string before = "",
-            string install = "<InstallCmd ret=\"0,10\">SamplePatch.exe /ret=0</InstallCmd>", bool reboot = true, string after = "",
+            string install = "<InstallCmd ret=\"0,10\">SamplePatch.exe /ret=0 /A /Q</InstallCmd>", bool reboot = true, string after = "",
             string description = "Fixes the crash of test.exe")
         {
             return string.Format("<Patch><Description>{0}</Description><Size>1572864</Size><ReleaseDate>2026-11-30</ReleaseDate>" +

@@ -69,7 +69,7 @@ namespace LpuEngine.Tests
             PatchInfo plain = new ManifestParser(WriteManifest(folder, Patch())).GetPatchInfo(Crash());
             Assert.Equal(new object[] { "Fixes the crash of test.exe", 1572864L, "2026-11-30", "SamplePatch.exe", true, false },
                 new object[] { plain.Description, plain.Size, plain.ReleaseDate, plain.CabFilePath, plain.NeedReboot, plain.Test });
-            Assert.Equal(new object[] { "SamplePatch.exe", "/ret=0", new[] { 0, 10 } },
+            Assert.Equal(new object[] { "SamplePatch.exe", "/ret=0 /A /Q", new[] { 0, 10 } },
                 new object[] { plain.InstallCommand.FileName, plain.InstallCommand.Arguments, plain.InstallCommand.ExpectedReturnCodes });
             Assert.Null(plain.ApplicabilityCommand);
             Assert.Null(plain.Platform);
