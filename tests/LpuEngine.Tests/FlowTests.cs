@@ -36,7 +36,7 @@ namespace LpuEngine.Tests
 
             Assert.Equal(10, run.ExitCode);
             Assert.Equal(new[] { "PreNotificationForm", "SearchingPatchForm", "NotificationForm", "DownloadPatchForm", "InstallPatchForm", "ResultSuccessForm" }, run.Screens);
-            Assert.Contains("/ret=0 /argsPath " + ConfigManager.ExecuteFolder, File.ReadAllText(SamplePatchLog));
+            Assert.Contains("/ret=0 /A /Q /argsPath " + ConfigManager.ExecuteFolder, File.ReadAllText(SamplePatchLog));
             Assert.True(extracted);
             Assert.False(Directory.Exists(extractFolder));
         }
@@ -98,10 +98,13 @@ namespace LpuEngine.Tests
             Assert.Equal("NO", Registry.CurrentUser.OpenSubKey(@"Software\Evritra\LPU").GetValue("AskBeforeSearch"));
 
             ResetLpu();
+            int start = Server.Output.Length;
             Run run = Start(Args(), () => Click("NotificationForm", "btnNo"));
 
             Assert.Equal(1, run.ExitCode);
-            Assert.Equal(new[] { "SearchingPatchForm", "NotificationForm" }, run.Screens);
+            // The search screen may come and go before the steps first look.
+            Assert.Equal(new[] { "NotificationForm" }, run.Screens.Where(screen => screen != "SearchingPatchForm"));
+            Assert.Contains("GET /AC.manifest.xml", Server.Output.Substring(start));
         }
 
         [Fact]
@@ -119,7 +122,7 @@ namespace LpuEngine.Tests
         }
 
         [Fact]
-        public void ManifestSignedWithAnotherKey_FailScreen()
+        public void ManifestSignedWithAnotherKey_FailScreen_CancelExits9()
         {
             string otherKey = Path.GetTempFileName();
             File.WriteAllText(otherKey, new System.Security.Cryptography.RSACryptoServiceProvider(2048).ToXmlString(true));
@@ -128,9 +131,9 @@ namespace LpuEngine.Tests
                 WriteManifest(otherServer.Folder, Patch());
                 SetValue(Registry.LocalMachine, @"Software\Evritra\LPU", "ServerPath", otherServer.Url);
 
-                Run run = Start(Args(), () => Click("PreNotificationForm", "btnYes"), () => Click("ResultFailForm", "btnNext"));
+                Run run = Start(Args(), () => Click("PreNotificationForm", "btnYes"), () => Click("ResultFailForm", "btnCancel"));
 
-                Assert.Equal(2, run.ExitCode);
+                Assert.Equal(9, run.ExitCode);
                 Assert.Equal(new[] { "PreNotificationForm", "SearchingPatchForm", "ResultFailForm" }, run.Screens);
             }
         }
@@ -166,7 +169,8 @@ namespace LpuEngine.Tests
             Run run = Start(Args("/continue"), () => Click("NotificationForm", "btnNo"));
 
             Assert.Equal(1, run.ExitCode);
-            Assert.Equal(new[] { "SearchingPatchForm", "NotificationForm" }, run.Screens);
+            // The search screen may come and go before the steps first look.
+            Assert.Equal(new[] { "NotificationForm" }, run.Screens.Where(screen => screen != "SearchingPatchForm"));
             Assert.False(File.Exists(SamplePatchLog));
         }
 

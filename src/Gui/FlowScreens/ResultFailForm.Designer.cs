@@ -14,6 +14,7 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens {
             this.label1 = new System.Windows.Forms.Label();
             this.label2 = new System.Windows.Forms.Label();
             this.btnNext = new System.Windows.Forms.Button();
+            this.btnCancel = new System.Windows.Forms.Button();
             this.pbInfo = new System.Windows.Forms.PictureBox();
             ((System.ComponentModel.ISupportInitialize)(this.pbInfo)).BeginInit();
             this.SuspendLayout();
@@ -35,6 +36,13 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens {
             this.btnNext.UseVisualStyleBackColor = true;
             this.btnNext.Click += new System.EventHandler(this.btnNext_Click);
             // 
+            // btnCancel
+            // 
+            resources.ApplyResources(this.btnCancel, "btnCancel");
+            this.btnCancel.Name = "btnCancel";
+            this.btnCancel.UseVisualStyleBackColor = true;
+            this.btnCancel.Click += new System.EventHandler(this.btnCancel_Click);
+            // 
             // pbInfo
             // 
             resources.ApplyResources(this.pbInfo, "pbInfo");
@@ -47,6 +55,7 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens {
             resources.ApplyResources(this, "$this");
             this.Controls.Add(this.pbInfo);
             this.Controls.Add(this.btnNext);
+            this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.label2);
             this.Controls.Add(this.label1);
             this.Name = "ResultFailForm";
@@ -57,6 +66,7 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens {
         private System.Windows.Forms.Label label1;
         private System.Windows.Forms.Label label2;
         private System.Windows.Forms.Button btnNext;
+        private System.Windows.Forms.Button btnCancel;
         private System.Windows.Forms.PictureBox pbInfo;
     }
 }
