@@ -76,7 +76,14 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 throw new ArgumentNullException("lastModified", "The parameter lastModified is null");
             }
             m_lastModified = lastModified;
-            return DownloadFiles(uris, downloadDir);
+            try
+            {
+                return DownloadFiles(uris, downloadDir);
+            }
+            finally
+            {
+                m_lastModified = null;
+            }
         }
 
 
@@ -94,7 +101,14 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                                                     bool deleteExsitingFile)
         {
             m_lastModified = lastModified;
-            return DownloadFile(uri, downloadDir, deleteExsitingFile);
+            try
+            {
+                return DownloadFile(uri, downloadDir, deleteExsitingFile);
+            }
+            finally
+            {
+                m_lastModified = null;
+            }
         }
 
         public HttpFileDownloadInfo DownloadFile(Uri uri, string downloadDir, bool deleteExsitingFile)
@@ -151,7 +165,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                     {
                         throw new System.IO.InvalidDataException("The FileName tokens from the ResponseUri.AbsolutePath are Null");
                     }
-                    downloadInfo.FileName = tokens[tokens.Length - 1];
+                    downloadInfo.FileName = tokens.Length > 0 ? tokens[tokens.Length - 1] : null;
 
                     if (Directory.Exists(downloadDir) == false)
                         Directory.CreateDirectory(downloadInfo.DownloadDir);
@@ -209,6 +223,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 if (((HttpWebResponse)webException.Response) != null)
                 {
                     downloadInfo.HttpStatus = ((HttpWebResponse)webException.Response).StatusCode;
+                    webException.Response.Close();
                 }
                 else
                 {
@@ -240,6 +255,10 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 if (writer != null)
                 {
                     writer.Close();
+                }
+                if (response != null)
+                {
+                    response.Close();
                 }
             }
             return downloadInfo;
@@ -295,6 +314,13 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                     exception.Message));
                 lastModified = null;
             }
+            finally
+            {
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
+            }
 
             return lastModified;
         }
@@ -343,6 +369,13 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
             {
                 EventLogger.WriteException(string.Format("Exception in HttpFileDownloader.CheckFile. Error message: {0}",
                     exception.Message));
+            }
+            finally
+            {
+                if (httpWebResponse != null)
+                {
+                    httpWebResponse.Close();
+                }
             }
 
             return b_file;

@@ -67,6 +67,9 @@ namespace Evritra.EvritraPatchUtility.Engine
                 responseStream = response.GetResponseStream();
 
                 WriteToFile(m_LocalPath, responseStream, totalSize, ref downloadedBytes, ref counter);
+                if (response.ContentLength < 0) {
+                    totalSize = downloadedBytes;    // No length from the server: what the stream gave is the whole file.
+                }
 				if(totalSize == downloadedBytes) {
 					bDownloadStatus = true;
 				}

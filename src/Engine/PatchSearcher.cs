@@ -244,7 +244,7 @@ namespace Evritra.EvritraPatchUtility.Engine {
                     }
                     else {
         
-				        uri = Path.Combine(ConfigManager.ServerPath, path);
+				        uri = ConfigManager.ServerPath + "/" + path;
                     }
 
                     Uri pathUri = new Uri(uri);

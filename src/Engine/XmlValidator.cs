@@ -107,6 +107,7 @@ namespace Evritra.EvritraPatchUtility.Engine
             {
                 XmlTextReader schemaReader = new XmlTextReader(schemaFile);
                 readerSettings.Schemas.Add(null, schemaReader);
+                schemaReader.Close();
             }
             readerSettings.ValidationType = ValidationType.Schema;
             readerSettings.ProhibitDtd = false;

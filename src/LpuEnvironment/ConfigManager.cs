@@ -197,7 +197,7 @@ namespace Evritra.EvritraPatchUtility.LpuEnvironment
                     if (!RegistryUtil.GetRegistryValue<string>(RegistryHive.LocalMachine, Constants.LPUSubkey, "ServerPath",
                         RegistryValueKind.String, out serverPath))
                     {
-                        serverPath = @"http://download.example/pub/patches/";
+                        serverPath = @"http://download.example/pub/patches";
                     }
                 }
                 return serverPath;
@@ -416,6 +416,7 @@ namespace Evritra.EvritraPatchUtility.LpuEnvironment
                 string val = value ? "YES" : "NO";
                 RegistryUtil.SetRegistryValue(RegistryHive.CurrentUser, Constants.LPUSubkey, "AskBeforeSearch",
                     RegistryValueKind.String, val);
+                askBeforeSearch = null;     // Read again, policies first, at the next get.
             }
         }
 

@@ -39,6 +39,10 @@ namespace Evritra.EvritraPatchUtility.Util
                 {
                     EventLogger.WriteError("A Ping to patches.example failed. Error message: " + pex.Message);
                 }
+                finally
+                {
+                    pingSender.Dispose();
+                }
 
             }
 

@@ -101,9 +101,14 @@ namespace Evritra.EvritraPatchUtility.Util
             {
                 try
                 {
-                    if (key.OpenSubKey(stringSubKey) == null)
+                    RegistryKey subKey = key.OpenSubKey(stringSubKey);
+                    if (subKey == null)
                     {
-                        key.CreateSubKey(stringSubKey);
+                        subKey = key.CreateSubKey(stringSubKey);
+                    }
+                    if (subKey != null)
+                    {
+                        subKey.Close();
                     }
                 }
                 catch (SecurityException e)
