@@ -8,17 +8,17 @@ namespace Evritra.EvritraPatchUtility
     internal class ChildFormCollection
     {
         ChildFormBase[] childForms;
-        PreNotificationForm form1 = new PreNotificationForm();
-        SearchingPatchForm form2 = new SearchingPatchForm();
-        NotificationForm form3 = new NotificationForm();
-        DownloadPatchForm form4 = new DownloadPatchForm();
-        InstallPatchForm form5 = new InstallPatchForm();
-        ResultSuccessForm form6 = new ResultSuccessForm();
-        ResultFailForm form7 = new ResultFailForm();
+        PreNotificationForm preNotificationForm = new PreNotificationForm();
+        SearchingPatchForm searchingPatchForm = new SearchingPatchForm();
+        NotificationForm notificationForm = new NotificationForm();
+        DownloadPatchForm downloadPatchForm = new DownloadPatchForm();
+        InstallPatchForm installPatchForm = new InstallPatchForm();
+        ResultSuccessForm resultSuccessForm = new ResultSuccessForm();
+        ResultFailForm resultFailForm = new ResultFailForm();
 
         public ChildFormCollection()
         {
-            childForms = new ChildFormBase[] { form1, form2, form3, form4, form5, form6, form7 };
+            childForms = new ChildFormBase[] { preNotificationForm, searchingPatchForm, notificationForm, downloadPatchForm, installPatchForm, resultSuccessForm, resultFailForm };
         }
 
         public ChildFormBase this[string name]
@@ -29,25 +29,25 @@ namespace Evritra.EvritraPatchUtility
                 switch (name.Trim().ToUpper())
                 {
                     case "PRENOTIFICATION":
-                        frm = form1;
+                        frm = preNotificationForm;
                         break;
                     case "SEARCH":
-                        frm = form2;
+                        frm = searchingPatchForm;
                         break;
                     case "NOTIFICATION":
-                        frm = form3;
+                        frm = notificationForm;
                         break;
                     case "DOWNLOAD":
-                        frm = form4;
+                        frm = downloadPatchForm;
                         break;
                     case "INSTALL":
-                        frm = form5;
+                        frm = installPatchForm;
                         break;
                     case "RESULTSUCCESS":
-                        frm = form6;
+                        frm = resultSuccessForm;
                         break;
                     case "RESULTFAIL":
-                        frm = form7;
+                        frm = resultFailForm;
                         break;
                 }
                 return frm;

@@ -6,7 +6,7 @@ namespace Evritra.EvritraPatchUtility
 {
     public partial class MainForm : Form
     {
-        private static MainForm m;
+        private static MainForm instance;
         private MainForm() { InitializeComponent(); }
 
         /// <summary>
@@ -17,8 +17,8 @@ namespace Evritra.EvritraPatchUtility
         {
             get
             {
-                if (m == null) m = new MainForm();
-                return m;
+                if (instance == null) instance = new MainForm();
+                return instance;
             }
         }
 

@@ -337,7 +337,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 throw new System.IO.InvalidDataException("the uri object must follow the http protocol");
             }
 
-            bool b_file = false;
+            bool fileExists = false;
             HttpWebRequest httpWebRequest = null;
             HttpWebResponse httpWebResponse = null;
 
@@ -355,7 +355,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 httpWebResponse = (HttpWebResponse)httpWebRequest.GetResponse();
                 if (httpWebResponse != null && httpWebResponse.StatusCode == HttpStatusCode.OK)
                 {
-                    b_file = true;
+                    fileExists = true;
                 }
 
             }
@@ -378,7 +378,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 }
             }
 
-            return b_file;
+            return fileExists;
         }
         #endregion
     }

@@ -68,7 +68,7 @@ namespace Evritra.EvritraPatchUtility.Core
             xrs.IgnoreComments = true;
             string innerXml;
             Version version;
-            bool flag = false;
+            bool updateAvailable = false;
             using (StreamReader sr = new StreamReader(manifestFile))
             {
                 xr = XmlReader.Create(sr);
@@ -88,13 +88,13 @@ namespace Evritra.EvritraPatchUtility.Core
                             if (version.CompareTo(new Version(Application.ProductVersion)) > 0)
                             {
                                 EventLogger.WriteInfo(string.Format("A self updating patch is available, the version after upgrading is {0}", version.ToString()));
-                                flag = true;
+                                updateAvailable = true;
                             }                                           
                         }
                     }
 
                     //Resolve the  command and arguments from innerXml
-                    if (flag)
+                    if (updateAvailable)
                     {
                         return GetSelfUpdatorFromInnerXml(innerXml);
                     }

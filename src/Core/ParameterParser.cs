@@ -103,7 +103,7 @@ namespace Evritra.EvritraPatchUtility.Core
             }
         }
 
-        public static ParameterParser GetParserFormCommandLine(string commandLine)
+        public static ParameterParser GetParserFromCommandLine(string commandLine)
         {
             string[] args = CommandLineToArgs(commandLine);
             return new ParameterParser(args);

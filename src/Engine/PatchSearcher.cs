@@ -59,14 +59,14 @@ namespace Evritra.EvritraPatchUtility.Engine {
 
             #region XSD and Signature verification
 
-            bool xsdIsVerify = XmlValidator.VerifySignature(ConfigManager.RSAPublicKeyPath, manifestLocalFilePath);
-            if (!xsdIsVerify) {
+            bool sigIsVerify = XmlValidator.VerifySignature(ConfigManager.RSAPublicKeyPath, manifestLocalFilePath);
+            if (!sigIsVerify) {
                 EventLogger.WriteError("The signature of manifest file did not pass validation.");
                 return false;
             }
 
-            bool sigIsVerify = XmlValidator.VerifySchema(ConfigManager.ManifestSchemaPaths, manifestLocalFilePath);
-            if (!sigIsVerify) {
+            bool xsdIsVerify = XmlValidator.VerifySchema(ConfigManager.ManifestSchemaPaths, manifestLocalFilePath);
+            if (!xsdIsVerify) {
                 EventLogger.WriteError("The manifest file did not pass XSD schema validation.");
                 return false;
             }

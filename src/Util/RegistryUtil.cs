@@ -7,7 +7,7 @@ using System.Security;
 namespace Evritra.EvritraPatchUtility.Util
 {
     /// <summary>
-    /// A Lib Class provide for registry operation wrargs
+    /// A Lib Class provide for registry operation wrappers
     /// </summary>
     class RegistryUtil
     {

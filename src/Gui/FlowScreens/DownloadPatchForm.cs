@@ -21,7 +21,7 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens
         private StringBuilder sbStatisticMessage = new StringBuilder();
         private string statisticMessage;
         private int counter = 0;
-        private int temp = 0;
+        private int counterAtLastTick = 0;
         private long downloadedBytes = 0;
         private long totalSize = 0;
         private int m_iRetryLimit = 3;
@@ -114,7 +114,7 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens
         private void backgroundWorker1_DoWork(object sender, DoWorkEventArgs e)
         {
             downloadedBytes = 0;
-            counter = temp = 0;
+            counter = counterAtLastTick = 0;
             m_bDownloading = false;
 
             PatchDownloader patchDownloader = new PatchDownloader(
@@ -186,15 +186,15 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens
         private void timerToReportDownloadSpeed_Tick(object sender, EventArgs e)
         {
             //display only after connected  to the server and the file is opened
-            if (m_bDownloading && counter != temp)
+            if (m_bDownloading && counter != counterAtLastTick)
             {
                 sbStatisticMessage.Remove(0,sbStatisticMessage.Length);
                 sbStatisticMessage.Append(statisticMessage);
                 sbStatisticMessage.Replace("{0}", string.Format("{0:0.00}", downloadedBytes / 1024.0f / 1024.0f));
                 sbStatisticMessage.Replace("{1}", string.Format("{0:0.00}", totalSize / 1024.0f / 1024.0f));
-                sbStatisticMessage.Replace("{2}", string.Format("{0:0.00}", ((counter - temp) * BUFSIZE * 1000.0f / 1024.0f / timerToReportDownloadSpeed.Interval)));
+                sbStatisticMessage.Replace("{2}", string.Format("{0:0.00}", ((counter - counterAtLastTick) * BUFSIZE * 1000.0f / 1024.0f / timerToReportDownloadSpeed.Interval)));
                     //converting from B/ms per timer isnterval
-                temp = counter;
+                counterAtLastTick = counter;
                 this.labelStatistics.Text = sbStatisticMessage.ToString();
             }
         }
