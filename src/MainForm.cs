@@ -112,7 +112,7 @@ namespace Evritra.EvritraPatchUtility
             {
                 if (e.CloseReason == CloseReason.UserClosing||e.CloseReason==CloseReason.TaskManagerClosing)
                 {
-                    Environment.ExitCode = 1;
+                    Environment.ExitCode = (int)RetCode.UserCancel;
                 }
             }
             

@@ -73,7 +73,7 @@ namespace Evritra.EvritraPatchUtility.Engine
         /// <returns></returns>
         internal static bool Verify(Command cmd)
         {
-            cmd.SetWorkingDirectory(Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder"));
+            cmd.SetWorkingDirectory(Path.Combine(ConfigManager.ExecuteFolder, Constants.TEMPFOLDERNAME));
             bool useOutput = true;
             return cmd.Run(useOutput);
         }

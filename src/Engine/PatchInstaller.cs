@@ -26,7 +26,7 @@ namespace Evritra.EvritraPatchUtility.Engine
             this.p = p;
             this.cabFilePath = cabFilePath;
 
-            string unique = Path.Combine("ExtractFolder", Path.GetRandomFileName().Replace(".", ""));
+            string unique = Path.Combine(Constants.TEMPFOLDERNAME, Path.GetRandomFileName().Replace(".", ""));
             installWorkingDir = Path.Combine(ConfigManager.ExecuteFolder, unique);
             if (!Directory.Exists(installWorkingDir))
             {

@@ -215,7 +215,7 @@ namespace Evritra.EvritraPatchUtility.Engine {
 
             try {
 
-                string directory = Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder");
+                string directory = Path.Combine(ConfigManager.ExecuteFolder, Constants.TEMPFOLDERNAME);
 
                 result = downloader.DownloadFile(uri, directory, true);
             }

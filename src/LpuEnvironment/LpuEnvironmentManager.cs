@@ -14,7 +14,7 @@ namespace Evritra.EvritraPatchUtility.LpuEnvironment
         {
             string strOverrideCulture = "en-US";
 
-            if (RegistryUtil.GetRegistryValue<string>(RegistryHive.LocalMachine, @"Software\Evritra\LPU", "LanguageOverride", RegistryValueKind.String, out strOverrideCulture))
+            if (RegistryUtil.GetRegistryValue<string>(RegistryHive.LocalMachine, Constants.LPUSubkey, "LanguageOverride", RegistryValueKind.String, out strOverrideCulture))
             {
                 if (!strOverrideCulture.Equals(string.Empty))
                 {
@@ -33,7 +33,7 @@ namespace Evritra.EvritraPatchUtility.LpuEnvironment
         {
             try
             {
-                string extractFolder = Path.Combine(ConfigManager.ExecuteFolder, "ExtractFolder");
+                string extractFolder = Path.Combine(ConfigManager.ExecuteFolder, Constants.TEMPFOLDERNAME);
                 if (Directory.Exists(extractFolder))
                 {
                     Directory.Delete(extractFolder, true);

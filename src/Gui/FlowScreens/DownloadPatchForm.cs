@@ -79,7 +79,7 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens
         private void SetServerPathAndLocalPath()
         {
             string executeFolder = ConfigManager.ExecuteFolder;
-            string localExtractFolder = Path.Combine(executeFolder, "ExtractFolder");
+            string localExtractFolder = Path.Combine(executeFolder, Constants.TEMPFOLDERNAME);
             m_localPath = Path.Combine(localExtractFolder, Path.GetFileName(WorkObject.PatchInfo.CabFilePath));
 
             // if internetLink has "http" in the begining, we will download from the internetLink,

@@ -36,12 +36,12 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens {
         }
 
         private void btnNext_Click(object sender, EventArgs e) {
-            System.Environment.ExitCode = 2;
+            System.Environment.ExitCode = (int)RetCode.FailAndReportWER;
             Application.Exit();
         }
 
         private void btnCancel_Click(object sender, EventArgs e) {
-            System.Environment.ExitCode = 9;
+            System.Environment.ExitCode = (int)RetCode.FailAndSuppressWER;
             Application.Exit();
         }
     }
