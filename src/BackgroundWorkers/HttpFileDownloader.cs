@@ -145,7 +145,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                 request.ReadWriteTimeout = m_readWriteTimeOut;
                 if (m_lastModified != null)
                 {
-                    request.IfModifiedSince = ((DateTime)m_lastModified);
+                    request.IfModifiedSince = (DateTime)m_lastModified;
                 }
 
                 if (!string.IsNullOrEmpty(m_strUserAgent))
@@ -158,8 +158,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                     downloadInfo.DownloadDir = downloadDir;
                     downloadInfo.HttpStatus = response.StatusCode;
 
-                    string[] tokens = null;
-                    tokens = response.ResponseUri.AbsolutePath.Split(new char[] { '/' },
+                    string[] tokens = response.ResponseUri.AbsolutePath.Split(new char[] { '/' },
                                                                      StringSplitOptions.RemoveEmptyEntries);
                     if (tokens == null)
                     {
@@ -220,7 +219,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
                     throw new Exceptions.ConnectionFailureException();
                 }
 
-                if (((HttpWebResponse)webException.Response) != null)
+                if (webException.Response != null)
                 {
                     downloadInfo.HttpStatus = ((HttpWebResponse)webException.Response).StatusCode;
                     webException.Response.Close();
@@ -287,7 +286,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
 
             try
             {
-                httpWebRequest = (HttpWebRequest)WebRequest.Create(uri); ;
+                httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
                 httpWebRequest.AllowAutoRedirect = true;
                 httpWebRequest.Method = "HEAD";
                 httpWebRequest.ReadWriteTimeout = m_readWriteTimeOut;
@@ -343,7 +342,7 @@ namespace Evritra.EvritraPatchUtility.BackgroundWorkers
 
             try
             {
-                httpWebRequest = (HttpWebRequest)WebRequest.Create(uri); ;
+                httpWebRequest = (HttpWebRequest)WebRequest.Create(uri);
                 httpWebRequest.AllowAutoRedirect = true;
                 httpWebRequest.Method = "HEAD";
                 httpWebRequest.ReadWriteTimeout = m_readWriteTimeOut;

@@ -45,7 +45,7 @@ namespace Evritra.EvritraPatchUtility.Core {
 
         //Initializer
         public CrashInformation(string[] info) {
-            if (!(info.Length == 8)) {
+            if (info.Length != 8) {
                 throw new ArgumentException("Crash Information is not sufficient.");
             }
 

@@ -19,9 +19,6 @@ namespace Evritra.EvritraPatchUtility.Core
 
         internal PatchInfo GetPatchInfo(CrashInformation crashInformation)
         {
-            XmlReaderSettings xrs = new XmlReaderSettings();
-            xrs.IgnoreWhitespace = true;
-            xrs.IgnoreComments = true;
             string innerXml;
             using (StreamReader sr = new StreamReader(manifestFile))
             {
@@ -41,9 +38,6 @@ namespace Evritra.EvritraPatchUtility.Core
 
         internal PatchInfo GetPatchInfo(string werID)
         {
-            XmlReaderSettings xrs = new XmlReaderSettings();
-            xrs.IgnoreWhitespace = true;
-            xrs.IgnoreComments = true;
             string innerXml;
             using (StreamReader sr = new StreamReader(manifestFile))
             {
@@ -63,9 +57,6 @@ namespace Evritra.EvritraPatchUtility.Core
 
         internal PatchInfo GetSelfUpdator()
         {
-            XmlReaderSettings xrs = new XmlReaderSettings();
-            xrs.IgnoreWhitespace = true;
-            xrs.IgnoreComments = true;
             string innerXml;
             Version version;
             bool updateAvailable = false;
@@ -325,7 +316,6 @@ namespace Evritra.EvritraPatchUtility.Core
         private static void ReadCommandLine(XmlTextReader xmlReader, out string cmd, out string arg, out int[] rets)
         {
             string[] split;
-            string tmpRet;
             int ret;
             string str;
             string[] commandLine;
@@ -340,8 +330,7 @@ namespace Evritra.EvritraPatchUtility.Core
                 split = xmlReader["ret"].Split(new char[] { ',' });
                 foreach (var item in split)
                 {
-                    tmpRet = item;
-                    if (int.TryParse(tmpRet, out ret))
+                    if (int.TryParse(item, out ret))
                     {
                         retList.Add(ret);
                     }

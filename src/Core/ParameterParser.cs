@@ -27,14 +27,12 @@ namespace Evritra.EvritraPatchUtility.Core
 
             string Parameter = null;
             string[] Parts;
-            string arg;
             // Valid parameters forms:
             // {-,/,--}param{ ,=,:}((",')value(",'))
             // Examples:
             // -param1 value1 --param2 /param3:"Test-:-work" /param4=happy -param5 '--=nice=--
-            foreach (string s in args)
+            foreach (string arg in args)
             {
-                arg = s;
                 Parts = Spliter.Split(arg, 3);
                 switch (Parts.Length)
                 {
@@ -114,7 +112,7 @@ namespace Evritra.EvritraPatchUtility.Core
         {
             get
             {
-                return (Parameters[Param]);
+                return Parameters[Param];
             }
         }
     }

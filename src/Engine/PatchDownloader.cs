@@ -113,9 +113,8 @@ namespace Evritra.EvritraPatchUtility.Engine
                 try
                 {
                     string directory = Path.GetDirectoryName(localPath);
-                    string fileName = Path.GetFileName(localPath);
 
-                    if (!(directory == string.Empty) && !(Directory.Exists(directory)))
+                    if (directory != string.Empty && !Directory.Exists(directory))
                     {
                         Directory.CreateDirectory(directory);
                     }

@@ -31,11 +31,11 @@ namespace Evritra.EvritraPatchUtility.Gui.FlowScreens
 				// "0.50 KB".
 				if (size >= 1048576)
 				{
-					formattedString = string.Format("{0:0.00} MB", (float)size / 1024f / 1024f);
+					formattedString = string.Format("{0:0.00} MB", size / 1024f / 1024f);
 				}
 				else
 				{
-					formattedString = string.Format("{0:0.00} KB", (float)size / 1024f);
+					formattedString = string.Format("{0:0.00} KB", size / 1024f);
 				}
 			}
 			catch (Exception exception)
